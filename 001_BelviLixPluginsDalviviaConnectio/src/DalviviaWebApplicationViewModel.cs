@@ -37,6 +37,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
             UserLoggedIn = false;
 
             tokenIsUserLogged = new CancellationTokenSource();
+            Download = new RelayCommand(DownloadProject);
         }
         #endregion ctor
 
