@@ -11,6 +11,7 @@ using Welvidor.RevitCommonUtils;
 using Autodesk.Revit.Creation;
 using MagiQpdSrv; 
 using System.Resources;
+using System.Linq;
 
 namespace Welvidor.RevitCommonUtils
 {
@@ -193,6 +194,23 @@ namespace Welvidor.RevitCommonUtils
             m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
             m_rotating_CsId = rotating_CsId;
         }
+
+        /// <summary>
+        /// The profile is extruded from its sketch plane by the model value of the height
+        /// parameter, and the extrusion's end is bound to that parameter.
+        /// </summary>
+        unsafe public override bool create()
+        {
+            QmdSolid qmdSolid       = Module1.sld(m_sd);
+            m_heightParam           = new CFamilyParamDef(qmdSolid.height, CQmdToRfaProfile.paramValue(Module1.mdl(m_qmdRfaMdl), qmdSolid.height));
+            CRfaProfile rfaProfile  = m_qmdToRfaProfile.createProfile(qmdSolid.profile.Select(CQmdToRfaProfile.xyz).ToList(), qmdSolid.plane, CurveLoopType.CLOSED);
+            Extrusion extrusion     = m_familyCreator.NewExtrusion(!isVoid, rfaProfile.curveArrArray, rfaProfile.sketchPlane, m_heightParam.value);
+            m_familyDoc.FamilyManager.AssociateElementParameterToFamilyParameter(extrusion.get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM), m_familyDoc.FamilyManager.get_Parameter(m_heightParam.name));
+            m_profile               = m_qmdToRfaProfile.createSketch(extrusion.Sketch, rfaProfile);
+            m_solidElement          = extrusion;
+            return true;
+        }
+
         public CFamilyParamDef height
         {
             get { return m_heightParam; }
@@ -213,6 +231,22 @@ namespace Welvidor.RevitCommonUtils
             :base(familyDoc, qmdRfaMdl, sd, rotating_CsId)
         {
             m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
+        }
+
+        /// <summary>
+        /// The profile is revolved a full turn about the model's axis, drawn as a model line on
+        /// the profile's sketch plane.
+        /// </summary>
+        unsafe public override bool create()
+        {
+            QmdSolid qmdSolid       = Module1.sld(m_sd);
+            CRfaProfile rfaProfile  = m_qmdToRfaProfile.createProfile(qmdSolid.profile.Select(CQmdToRfaProfile.xyz).ToList(), qmdSolid.plane, CurveLoopType.CLOSED);
+            m_axisRfaLine           = new CRfaLine(new CRfaProfilePoint(CQmdToRfaProfile.xyz(qmdSolid.axis[0])), new CRfaProfilePoint(CQmdToRfaProfile.xyz(qmdSolid.axis[1])));
+            m_axis                  = (ModelLine)m_familyCreator.NewModelCurve(m_axisRfaLine.curve, rfaProfile.sketchPlane);
+            Revolution revolution   = m_familyCreator.NewRevolution(!isVoid, rfaProfile.curveArrArray, rfaProfile.sketchPlane, (Line)m_axisRfaLine.curve, 0, 2 * Math.PI);
+            m_profile               = m_qmdToRfaProfile.createSketch(revolution.Sketch, rfaProfile);
+            m_solidElement          = revolution;
+            return true;
         }
 
         public ModelLine axis
@@ -236,6 +270,23 @@ namespace Welvidor.RevitCommonUtils
         {
             m_rotating_CsId = rotating_CsId;
             m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
+        }
+
+        /// <summary>
+        /// The profile is swept along the model's open path, drawn on the path's sketch plane,
+        /// with the profile at the start of the path's first curve.
+        /// </summary>
+        unsafe public override bool create()
+        {
+            QmdSolid qmdSolid       = Module1.sld(m_sd);
+            CRfaProfile rfaPath     = m_qmdToRfaProfile.createProfile(qmdSolid.path.Select(CQmdToRfaProfile.xyz).ToList(), qmdSolid.pathPlane, CurveLoopType.OPEN);
+            CRfaProfile rfaProfile  = m_qmdToRfaProfile.createProfile(qmdSolid.profile.Select(CQmdToRfaProfile.xyz).ToList(), qmdSolid.plane, CurveLoopType.CLOSED);
+            SweepProfile sweepProfile = m_familyDoc.Application.Create.NewCurveLoopsProfile(rfaProfile.curveArrArray);
+            Sweep sweep             = m_familyCreator.NewSweep(!isVoid, rfaPath.curveArr, rfaPath.sketchPlane, sweepProfile, 0, ProfilePlaneLocation.Start);
+            m_profilePath           = m_qmdToRfaProfile.createSketch(sweep.PathSketch, rfaPath);
+            m_profile               = m_qmdToRfaProfile.createSketch(sweep.ProfileSketch, rfaProfile);
+            m_solidElement          = sweep;
+            return true;
         }
 
         public CRfaSketch profilePath
