@@ -65,11 +65,13 @@ namespace Welvidor.RevitCommonUtils
     {
         Autodesk.Revit.DB.Document  m_familyDoc;
         QmdModel                    m_qmdModel;
+        CRfaRefrencePlane           m_rfaRefPlanes;
 
         public CQmdToRfaProfile(Autodesk.Revit.DB.Document familyDoc, CQmodelRfa* qmdRfaMdl)
         {
             m_familyDoc = familyDoc;
             m_qmdModel  = Module1.mdl(qmdRfaMdl);
+            m_rfaRefPlanes = new CRfaRefrencePlane(familyDoc);
         }
 
         /// <summary>
@@ -81,7 +83,7 @@ namespace Welvidor.RevitCommonUtils
             CRfaProfile profile     = new CRfaProfile();
             profile.qmdSktPlnId     = qmdSktPlnId;
             profile.curveLoopType   = curveLoopType;
-            profile.sketchPlane     = SketchPlane.Create(m_familyDoc, new CRfaRefrencePlane(m_familyDoc).refPlane(m_qmdModel, qmdSktPlnId).Id);
+            profile.sketchPlane     = SketchPlane.Create(m_familyDoc, m_rfaRefPlanes.refPlane(m_qmdModel, qmdSktPlnId).Id);
 
             List<CRfaProfilePoint> loopPoints = points.Select(p => new CRfaProfilePoint(p)).ToList();
             List<CRfaCurve> loop = new List<CRfaCurve>();
