@@ -252,12 +252,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                 }
                 catch (Exception ex)
                 {
-
+                    targetFile = string.Empty;
                 }
             }
 
-            // A failed download is swallowed above, so this check is what keeps a missing or
-            // partial file from being opened.
+            // A failed download clears the target above, so neither a partial file nor one left
+            // from an earlier download is opened.
             if (File.Exists(targetFile))
             {
                 string xmlFile = string.Empty;
@@ -450,7 +450,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                                     IsContinueButtonEnabled = everyAhuCalculated;
                                     if (IsContinueButtonEnabled)
                                     {
-                                        tokenIsUnitsCalculated.Cancel();
+                                        tokenIsUnitsCalculated?.Cancel();
                                     }
                                 }
                             }
@@ -458,18 +458,18 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                         catch (Exception ex)
                         {
                             // Any request or parse error stops further checks instead of retrying.
-                            tokenIsUnitsCalculated.Cancel();
+                            tokenIsUnitsCalculated?.Cancel();
                         }
                     }
                 }
                 else
                 {
-                    tokenIsUnitsCalculated.Cancel();
+                    tokenIsUnitsCalculated?.Cancel();
                 }
             }
             else
             {
-                tokenIsUnitsCalculated.Cancel();
+                tokenIsUnitsCalculated?.Cancel();
             }
 
             NotifyPropertyChanged("IsContinueButtonEnabled");
@@ -634,7 +634,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                 }
                 catch (Exception ex)
                 {
-
+                    // The poll is already cancelled after login, so a failed create or update is
+                    // reported instead of being retried.
+                    if (UserLoggedIn)
+                    {
+                        System.Windows.Forms.MessageBox.Show("The air handling unit could not be created or updated in the Dalvivia Configurator: " + ex.Message, applicationName);
+                    }
                 }
             }
         }

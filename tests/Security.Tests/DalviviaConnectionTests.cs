@@ -109,6 +109,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void NewWithUnreadablePressureDropTellsTheUser()
+        {
+            server.Start();
+            DalviviaWebApplicationViewModel viewModel = ViewModel("new", "500", "450", "120 Pa");
+            Func<Form> message = () => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == "Test");
+            ShowUntil(viewModel, () => message() != null).Close();
+
+            Form shown = message();
+            Assert.NotNull(shown);
+            shown.Invoke(new Action(shown.Close));
+        }
+
+        [Fact]
         public void OpenOverwritesUnitAndCancelPutsPreviousValuesBack()
         {
             server.Start();
