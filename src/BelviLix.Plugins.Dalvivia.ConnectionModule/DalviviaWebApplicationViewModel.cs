@@ -99,8 +99,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                     versionString = string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
                 }
 
-                string dialogsTitle = name + " - " + versionString;
-                return dialogsTitle;
+                return name + " - " + versionString;
             }
         }
 
@@ -108,9 +107,7 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         {
             get
             {
-                string text = "Calculate air handling unit(s) and go to the Results page. Then press Continue button.";
-
-                return text;
+                return "Calculate air handling unit(s) and go to the Results page. Then press Continue button.";
             }
         }
 
@@ -503,8 +500,8 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
                 enclosingJsonString = JSonSerializeUtils.SerializeObject<GroupWithoutMeasurementUnit>(groupPost);
 
                 client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                string urlAddress_2 = string.Format("{0}{1}{2}", ApiUrl, "Project/", project.ProjectId);
-                client.UploadString(urlAddress_2, "POST", enclosingJsonString);
+                string urlAddress = string.Format("{0}{1}{2}", ApiUrl, "Project/", project.ProjectId);
+                client.UploadString(urlAddress, "POST", enclosingJsonString);
             }
         }
         /// <summary>
@@ -670,14 +667,12 @@ namespace BelviLix.Plugins.Dalvivia.ConnectionModule
         }
         private NewAhu GetNewAhuValues()
         {
-            NewAhu properties = new NewAhu()
+            return new NewAhu()
             {
                 ProjectId = project.ProjectId,
                 AhuType = "Ventilation",
                 Active = true
             };
-
-            return properties;
         }
         private Group GetAhuInputValues(int numberOfDecimalDigits = 0)
         {

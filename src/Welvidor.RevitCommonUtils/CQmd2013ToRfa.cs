@@ -194,7 +194,7 @@ namespace Welvidor.RevitCommonUtils
                                  // constraint manager as working on a sub-model; every other iJis
                                  // value forces false.
                                  int subModelCount = (Int32)Module1.isx( rfa );
-                                 m_qmdRfaConstMgr.isSubModel = subModelCount > 0 ? true : false;
+                                 m_qmdRfaConstMgr.isSubModel = subModelCount > 0;
                              }
                              else
                              {

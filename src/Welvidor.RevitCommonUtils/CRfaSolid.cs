@@ -76,14 +76,12 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         public virtual bool create()
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
         public virtual bool addConstrains()
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
         public bool setVisibility( int visibility )
@@ -146,8 +144,7 @@ namespace Welvidor.RevitCommonUtils
 
         public virtual bool setSubcategoryToElement()
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
          public Element solidElement
